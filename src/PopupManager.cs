@@ -94,7 +94,7 @@ public class PopupManager : MonoBehaviour
 
         // Формируем информацию о статах текущего уровня
         // Получаем статы для текущего уровня
-        ItemStats currentLevelStats = GetItemStatsForLevel(itemData, itemData.level);
+        ItemLevelStats currentLevelStats = GetItemStatsForLevel(itemData, itemData.level);
         // Stats of zero or below are left out. Attack 5 and heal 0 shows only "Атака: 5".
         string statsText = "";
         if (showAttack && currentLevelStats.attack > 0)
@@ -149,11 +149,11 @@ public class PopupManager : MonoBehaviour
     }
 
     // Вспомогательный метод для получения статов для конкретного уровня
-    private ItemStats GetItemStatsForLevel(ItemData itemData, int level)
+    private ItemLevelStats GetItemStatsForLevel(ItemData itemData, int level)
     {
-        // A level with no entry keeps a new ItemStats. With duplicate entries, the first match
+        // A level with no entry keeps a new ItemLevelStats. With duplicate entries, the first match
         // wins.
-        ItemStats stats = new ItemStats();
+        ItemLevelStats stats = new ItemLevelStats(level);
 
         foreach (var levelStat in itemData.levelStats)
         {
