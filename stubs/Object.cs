@@ -289,9 +289,17 @@ namespace UnityEngine
             }
         }
 
+        // As in the engine, a script's exception is logged and the frame goes on.
         internal static void Call(MonoBehaviour b, string message)
         {
-            b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(b, null);
+            try
+            {
+                b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(b, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.Log($"{e.InnerException.GetType().Name}: {e.InnerException.Message}");
+            }
         }
 
         static void DestroyNow(Object o)

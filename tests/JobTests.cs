@@ -23,6 +23,17 @@ public class JobTests
         return player;
     }
 
+    /// <summary>What the lines print, Debug.Log included.</summary>
+    public static string Output(Player player, params string[] lines)
+    {
+        TextWriter console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        foreach (string line in lines) player.Run(line);
+        Console.SetOut(console);
+        return output.ToString();
+    }
+
     public static T Get<T>(Player player, string path) => player.Find(path).GetComponent<T>();
 
     public static string TextOf(Player player, string path) => Get<Text>(player, path).text;
@@ -52,14 +63,14 @@ public class JobTests
     [Fact]
     public void RespawnAndResetRestoreLevels()
     {
-        Player p = Play(Sword, "play", "drag SpawnPanel/0 MainPanel/Slot0", "drag SpawnPanel/0 MainPanel/Slot0", "click Reset");
-        Assert.Equal(1, p.items[0].level);
-        p.Run("drag SpawnPanel/0 MainPanel/Slot0");
-        Assert.Equal(2, p.items[0].level);
-        p.Run("click Respawn");
+        Player p = Play(Sword, "play", "drag SpawnPanel/0 MainPanel/Slot0", "drag SpawnPanel/0 MainPanel/Slot0", "click Respawn");
         Assert.Equal(1, p.items[0].level);
         Assert.Equal(3, p.Find("SpawnPanel").transform.childCount);
         Assert.Equal("1", TextOf(p, "SpawnPanel/2/Level"));
+        p.Run("drag SpawnPanel/0 MainPanel/Slot0");
+        Assert.Equal(2, p.items[0].level);
+        p.Run("click Reset");
+        Assert.Equal(1, p.items[0].level);
     }
 
     [Fact]
@@ -89,17 +100,14 @@ public class JobTests
     [Fact]
     public void TwoOfAKindMergeIntoTheNextLevel()
     {
-        TextWriter output = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        Player p = Play(Sword, "play", "drag SpawnPanel/0 MainPanel/Slot0", "drag SpawnPanel/0 MainPanel/Slot0");
-        Console.SetOut(output);
+        Player p = Play(Sword, "play", "drag SpawnPanel/0 MainPanel/Slot0");
+        string log = Output(p, "drag SpawnPanel/0 MainPanel/Slot0");
         Assert.Equal(2, p.items[0].level);
         Assert.Equal("2", TextOf(p, "MainPanel/Slot0/ItemLevel"));
         Assert.Equal(1, p.Find("SpawnPanel").transform.childCount);
         Assert.Throws<ArgumentException>(() => p.Find("Item(Clone)"));
         Assert.Single(InventoryManager.mainInventoryItems);
-        Assert.Contains("Предметы объединены! Новый уровень: 2", log.ToString());
+        Assert.Equal("Предметы объединены! Новый уровень: 2\n", log);
     }
 
     [Fact]
@@ -153,6 +161,7 @@ public class JobTests
         Assert.Same(p.items[0], slot.item);
         Assert.True(slot.icon.enabled);
         Assert.Throws<ArgumentException>(() => p.Find("Bag/Item0"));
+        Assert.Equal("Axe", Get<Image>(p, "Bag/Item1").sprite.name);
         p.Run("drag Bag/Item1 Bag/Slot0");
         Assert.Equal((2, "2"), (p.items[0].level, slot.levelText.text));
         Assert.Throws<ArgumentException>(() => p.Find("Bag/Item1"));

@@ -38,12 +38,15 @@ public class RuleTests
     }
 
     [Fact]
-    public void MaxLevelPassesOverNullStats()
+    public void MaxLevelPassesOverNullStatsAndNoListIsMax()
     {
         Player p = Play("item A Weapon 1 1:1:0 2:2:0", "item B Weapon 1 1:1:0 2:2:0");
         p.items[0].levelStats.Add(null);
-        DropBoth(p);
-        Assert.Equal(2, p.items[0].level);
+        Assert.Equal(2, DropBoth(p).items[0].level);
+
+        p = Play("item A Weapon 1 1:1:0 2:2:0", "item B Weapon 1 1:1:0 2:2:0");
+        p.items[0].levelStats = null;
+        Assert.Equal(1, DropBoth(p).items[0].level);
     }
 
     [Fact]
@@ -123,7 +126,9 @@ public class RuleTests
         p.Run("click Respawn");
         Assert.Equal(2, p.items[0].level);
 
-        Assert.Equal(0, Play("play").Find("SpawnPanel").transform.childCount);
+        var empty = new Player();
+        Assert.Equal("", Output(empty, "play"));
+        Assert.Equal(0, empty.Find("SpawnPanel").transform.childCount);
     }
 
     [Fact]
