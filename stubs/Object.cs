@@ -168,12 +168,7 @@ namespace UnityEngine
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
-        private Transform parentTransform;
+        public Transform parent { get; private set; }
 
         public Transform root => parent == null ? this : parent.root;
         public int childCount => children.Count;
@@ -193,8 +188,8 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 world = position;
-            parentTransform?.children.Remove(this);
-            parentTransform = newParent;
+            parent?.children.Remove(this);
+            parent = newParent;
             newParent?.children.Add(this);
             if (worldPositionStays) position = world;
         }
