@@ -28,15 +28,16 @@ public class Player
     /// </summary>
     public void Run(string line)
     {
-        string[] words = line.Split('#')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string command = line.Split('#')[0];
+        string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
         try
         {
-            if (Command(words, line.Split('#')[0])) return;
+            if (Command(words, command)) return;
         }
         catch (Exception e)
         {
-            Console.WriteLine($"error: {(e as TargetInvocationException)?.InnerException?.Message ?? e.Message}");
+            Console.WriteLine($"error: {e.Message}");
         }
         Engine.RunFrame(FrameTime);
     }
@@ -245,7 +246,7 @@ public class Player
         Console.WriteLine("fight items: " + string.Join(", ", inventory.GetFightItems().Select(Describe)));
     }
 
-    static string Describe(ItemData item) => item == null ? "-" : $"{item.itemName} {item.level}";
+    static string Describe(ItemData item) => $"{item.itemName} {item.level}";
 
     static void Show(Transform parent, int index, string prefix)
     {
