@@ -11,6 +11,8 @@ public class Buttons : MonoBehaviour
     {
         if (targetUIElement != null)
         {
+            // A fade still running is stopped, so the later request decides the end state.
+            StopAllCoroutines();
             StartCoroutine(FadeOut(targetUIElement));
         }
     }
@@ -19,6 +21,7 @@ public class Buttons : MonoBehaviour
     {
         if (targetUIElement != null)
         {
+            StopAllCoroutines();
             StartCoroutine(FadeIn(targetUIElement));
         }
     }

@@ -160,6 +160,8 @@ namespace UnityEngine
         {
             if (routine.MoveNext()) Engine.coroutines.Add((this, routine));
         }
+
+        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
     }
 
     public class Transform : Component, IEnumerable

@@ -180,6 +180,12 @@ public class JobTests
         Assert.True(Get<CanvasGroup>(p, "Target").alpha < 1);
         p.Run("frames 5");
         Assert.Equal(1f, Get<CanvasGroup>(p, "Target").alpha);
+
+        // A show during a hide wins: the hide is stopped and does not deactivate the element.
+        p.Run("click Fader/Hide");
+        p.Run("click Fader/Show");
+        p.Run("frames 10");
+        Assert.Equal((true, 1f), (p.Find("Target").activeSelf, Get<CanvasGroup>(p, "Target").alpha));
     }
 
     [Fact]
