@@ -123,12 +123,13 @@ public class Player
 
     /// <summary>
     /// Builds the scene from the items so far and runs its first frame. Entering play mode anew
-    /// ends the last session and reloads the scripts, so their static list starts empty.
+    /// ends the last session and reloads the scripts, so their statics start empty.
     /// </summary>
     void Build()
     {
         Engine.Reset();
         InventoryManager.mainInventoryItems = new List<ItemData>();
+        typeof(ItemSpawner).GetField("originalLevels", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Dictionary<ItemData, int>());
         GameObject canvasObject = New("Canvas", null);
         canvasObject.AddComponent<Canvas>();
         canvas = canvasObject.transform;

@@ -19,9 +19,10 @@ public class ItemSpawner : MonoBehaviour
     
     /// <summary>
     /// Inspector levels are recorded before any merge so ResetItemLevels can undo level changes
-    /// written into the assets.
+    /// written into the assets. Static, so a scene reload in the same session keeps the first
+    /// recording rather than recording merged levels.
     /// </summary>
-    private Dictionary<ItemData, int> originalLevels = new Dictionary<ItemData, int>();
+    private static Dictionary<ItemData, int> originalLevels = new Dictionary<ItemData, int>();
 
     void Start()
     {

@@ -71,6 +71,12 @@ public class JobTests
         Assert.Equal(2, p.items[0].level);
         p.Run("click Reset");
         Assert.Equal(1, p.items[0].level);
+
+        // A scene reload in the same session: a new spawner starts on the merged asset.
+        p.Run("drag SpawnPanel/0 MainPanel/Slot0");
+        UnityEngine.Object.Instantiate(p.Find("SpawnPanel"), null);
+        p.Run("frames 1");
+        Assert.Equal(1, p.items[0].level);
     }
 
     [Fact]
