@@ -122,6 +122,15 @@ public class InventoryManager : MonoBehaviour
                     {
                         Destroy(child.gameObject);
                     }
+                    else
+                    {
+                        // Hidden until UpdateFightSlotUI fills the slot again, so an emptied
+                        // slot shows no old item.
+                        Image image = child.GetComponent<Image>();
+                        if (image != null) image.enabled = false;
+                        Text text = child.GetComponent<Text>();
+                        if (text != null) text.enabled = false;
+                    }
                 }
             }
         }

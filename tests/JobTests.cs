@@ -157,6 +157,11 @@ public class JobTests
         Assert.NotSame(p.items[0], copy);
         p.Run("click Inventory/Back");
         Assert.Equal((true, false), (p.Find("MainPanel").activeSelf, p.Find("FightPanel").activeSelf));
+
+        // A slot emptied since the last Fight shows no old item.
+        p.Run("click MainPanel/Slot0/Clear");
+        p.Run("click Inventory/Fight");
+        Assert.Equal((false, false), (Get<Image>(p, "FightPanel/Slot0/ItemIcon").enabled, Get<Text>(p, "FightPanel/Slot0/ItemName").enabled));
     }
 
     [Fact]
