@@ -120,6 +120,8 @@ public class InventoryManager : MonoBehaviour
                     
                     if (child.GetComponent<DraggableItem>() != null)
                     {
+                        // The item's ItemData is the copy made by CreateItemCopy; it goes with it.
+                        Destroy(child.GetComponent<DraggableItem>().itemData);
                         Destroy(child.gameObject);
                     }
                     else

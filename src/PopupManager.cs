@@ -76,10 +76,10 @@ public class PopupManager : MonoBehaviour
         if (itemPopup == null || popupCanvasGroup == null) return;
 
         // Обновляем информацию о предмете
-        if (popupIcon != null && itemData.icon != null)
+        if (popupIcon != null)
         {
             popupIcon.sprite = itemData.icon;
-            popupIcon.enabled = true;
+            popupIcon.enabled = itemData.icon != null;
         }
 
         if (popupName != null)
