@@ -119,8 +119,8 @@ public class PopupManager : MonoBehaviour
 
             popupLevelInfo.text = levelText;
         }
-            // Показываем попап
-            popupCanvasGroup.alpha = 1f;
+        // Показываем попап
+        popupCanvasGroup.alpha = 1f;
         popupCanvasGroup.blocksRaycasts = true;
         popupCanvasGroup.interactable = true;
 
