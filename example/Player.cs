@@ -89,13 +89,12 @@ public class Player
     static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
     /// <summary>
-    /// item NAME TYPE LEVEL [L:ATTACK:HEAL ...] [-- DESCRIPTION], made as the editor's
-    /// Inventory/Item menu makes an asset, then named and filled in.
+    /// item NAME TYPE LEVEL [L:ATTACK:HEAL ...] [-- DESCRIPTION]: a new ItemData asset, named and
+    /// filled in.
     /// </summary>
     static ItemData NewItem(string[] w, string line)
     {
-        Type type = typeof(ItemData).Assembly.GetTypes().First(t => t.GetCustomAttribute<CreateAssetMenuAttribute>()?.menuName == "Inventory/Item");
-        var item = (ItemData)ScriptableObject.CreateInstance(type);
+        var item = ScriptableObject.CreateInstance<ItemData>();
         item.name = item.itemName = w[1];
         item.itemType = Enum.Parse<ItemType>(w[2], true);
         item.level = int.Parse(w[3]);
